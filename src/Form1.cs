@@ -574,6 +574,28 @@ namespace QuadaLia
             }
         }
         /// <summary>
+        /// Attaches outLookApp_NewMailEx to the NewMailEx event of moapp while DuplicateEmailCheck
+        /// is on, once only. At start (starting true) there is nothing attached to take off; the
+        /// toggle (false) takes the handler off again when the check is turned off.
+        /// </summary>
+        public void AttachNewmailEvent(bool starting)
+        {
+            if (DuplicateEmailCheck)
+            {
+                if (moapp == null)
+                {
+                    moapp = new Microsoft.Office.Interop.Outlook.ApplicationClass();
+                    moapp.NewMailEx += new ApplicationEvents_11_NewMailExEventHandler(outLookApp_NewMailEx);
+                }
+            }
+            else if (!starting && moapp != null)
+            {
+                moapp.NewMailEx -= new ApplicationEvents_11_NewMailExEventHandler(outLookApp_NewMailEx);
+                Marshal.ReleaseComObject(moapp);
+                moapp = null;
+            }
+        }
+        /// <summary>
         /// Looks for an inbox mail received in the 24 hours before newMail that carries the same
         /// message id in its header. If one is found, newMail itself is moved to Deleted Items and
         /// the older copy stays. Mails without a header, or whose header yields no id, are left

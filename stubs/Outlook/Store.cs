@@ -1,0 +1,100 @@
+// Part of the stand-in Outlook: where its mail lives. The root is the folder named by
+// OUTLOOK_STORE, else OutlookStore under the local application data folder. Each folder directly
+// under the root is a store, each folder below an Outlook folder, each *.eml in it a mail.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.Outlook
+{
+    internal static class Store
+    {
+        private static readonly HashSet<string> ownMoves = new HashSet<string>();
+
+        /// <summary>
+        /// The root folder; when it holds no store, "Personal Folders" is made with "Inbox" and
+        /// "Deleted Items", as a new Outlook profile has.
+        /// </summary>
+        public static string Root
+        {
+            get
+            {
+                string root = Environment.GetEnvironmentVariable("OUTLOOK_STORE");
+                if (string.IsNullOrEmpty(root))
+                {
+                    root = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "OutlookStore");
+                }
+                root = System.IO.Path.GetFullPath(root);
+                if (!Directory.Exists(root) || Directory.GetDirectories(root).Length == 0)
+                {
+                    Directory.CreateDirectory(System.IO.Path.Combine(root, "Personal Folders", "Inbox"));
+                    Directory.CreateDirectory(System.IO.Path.Combine(root, "Personal Folders", "Deleted Items"));
+                }
+                return root;
+            }
+        }
+
+        /// <summary>
+        /// Outlook's window: the first line is the EntryID of the folder it shows, each further
+        /// line the EntryID of a selected mail.
+        /// </summary>
+        public static string ExplorerFile
+        {
+            get { return System.IO.Path.Combine(Root, "explorer.txt"); }
+        }
+
+        /// <summary>
+        /// The path under the root, with '/'.
+        /// </summary>
+        public static string EntryIDOf(string path)
+        {
+            string root = Root;
+            string full = System.IO.Path.GetFullPath(path);
+            return full.Substring(root.Length).Trim(System.IO.Path.DirectorySeparatorChar).Replace(System.IO.Path.DirectorySeparatorChar, '/');
+        }
+
+        public static string PathOf(string entryID)
+        {
+            if (string.IsNullOrEmpty(entryID) || entryID.Contains(".."))
+            {
+                throw new COMException("The item could not be found: '" + entryID + "'.");
+            }
+            return System.IO.Path.Combine(Root, entryID.Replace('/', System.IO.Path.DirectorySeparatorChar));
+        }
+
+        public static void AddOwnMove(string path)
+        {
+            lock (ownMoves)
+            {
+                ownMoves.Add(System.IO.Path.GetFullPath(path));
+            }
+        }
+
+        public static bool TakeOwnMove(string path)
+        {
+            lock (ownMoves)
+            {
+                return ownMoves.Remove(System.IO.Path.GetFullPath(path));
+            }
+        }
+
+        /// <summary>
+        /// The .eml files of a folder, oldest first: by ReceivedTime, then by name.
+        /// </summary>
+        public static List<MailItem> MailsIn(string directory)
+        {
+            List<MailItem> mails = new List<MailItem>();
+            foreach (string file in Directory.GetFiles(directory, "*.eml"))
+            {
+                mails.Add(new MailItem(file));
+            }
+            mails.Sort((a, b) =>
+            {
+                int c = a.ReceivedTime.CompareTo(b.ReceivedTime);
+                return c != 0 ? c : string.CompareOrdinal(System.IO.Path.GetFileName(a.Path), System.IO.Path.GetFileName(b.Path));
+            });
+            return mails;
+        }
+    }
+}
