@@ -1229,7 +1229,7 @@ namespace QuadaLia
                 {
                     s = " email has ";
                 }
-                else if (moved > 1)
+                else
                 {
                     s = " emails have ";
                 }

@@ -24,9 +24,8 @@ namespace QuadaLia
                 return;
             }
 
-            // The path is relative, so the check looks in the current working directory and not
-            // necessarily beside the executable.
-            if (!File.Exists("MAPIConcubine.dll"))
+            // Looked for beside the program, where it is loaded from.
+            if (!File.Exists(Path.Combine(System.Windows.Forms.Application.StartupPath, "MAPIConcubine.dll")))
             {
                 MessageBox.Show("Missing MAPIConcubine.dll", System.Windows.Forms.Application.ProductName);
                 return;
