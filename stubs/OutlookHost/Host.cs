@@ -1,8 +1,11 @@
 // A small host that starts QuadaLia under Mono and gives it the two COM services that Windows
 // gives and Mono lacks: Type.GetTypeFromProgID finds the stand-in Outlook by its [ProgId], and
-// Marshal.ReleaseComObject releases the stand-ins' objects. Both are Harmony prefixes on the
-// running Mono; src/ stays as it is.
+// Marshal.ReleaseComObject releases the stand-ins' objects. A third prefix lets the program find
+// another running copy by its name, which Mono can't. All are Harmony prefixes on the running
+// Mono; src/ stays as it is.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -39,6 +42,8 @@ namespace OutlookHost
                 new HarmonyMethod(typeof(Host).GetMethod("GetTypeFromProgID", BindingFlags.NonPublic | BindingFlags.Static)));
             harmony.Patch(typeof(Marshal).GetMethod("ReleaseComObject", new Type[] { typeof(object) }),
                 new HarmonyMethod(typeof(Host).GetMethod("ReleaseComObject", BindingFlags.NonPublic | BindingFlags.Static)));
+            harmony.Patch(typeof(Process).GetMethod("GetProcessesByName", new Type[] { typeof(string) }),
+                new HarmonyMethod(typeof(Host).GetMethod("GetProcessesByName", BindingFlags.NonPublic | BindingFlags.Static)));
             installed = true;
         }
 
@@ -59,6 +64,35 @@ namespace OutlookHost
                     }
                 }
             }
+            return false;
+        }
+
+        /// <summary>
+        /// Mono names every other Mono process after the runtime, so the program's name finds no
+        /// other copy; here the processes that run this host are the program's copies.
+        /// </summary>
+        private static bool GetProcessesByName(string __0, ref Process[] __result)
+        {
+            if (__0 != "QuadaLia")
+            {
+                return true;
+            }
+            List<Process> copies = new List<Process>();
+            foreach (Process process in Process.GetProcesses())
+            {
+                try
+                {
+                    string[] arguments = File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0');
+                    if (Path.GetFileName(arguments[0]).StartsWith("mono") && Array.Exists(arguments, argument => Path.GetFileName(argument) == "OutlookHost.exe"))
+                    {
+                        copies.Add(process);
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+            __result = copies.ToArray();
             return false;
         }
 
