@@ -60,8 +60,8 @@ namespace QuadaLia
         /// <summary>
         /// Works in two passes. The first collects the entry id and message id of every mail item
         /// whose header yields an identifier. The second keeps the first entry for each identifier
-        /// and moves every later match to Deleted Items. Progress runs 0 to 100 in each pass, and the
-        /// return value is the number of items moved.
+        /// and moves every later match to Deleted Items. Progress runs 0 to 100 in each pass, and
+        /// the return value is the number of items moved.
         /// </summary>
         public int DuplicateCheck(MAPIFolder tfolder)
         {

@@ -68,6 +68,23 @@ namespace QuadaLia.Tests
         }
 
         [Fact]
+        public void Move_OutlookMailsDroppedOnAFavouriteGoThere()
+        {
+            string a = this.store.Mail("Personal Folders/Inbox/a.eml", "<a@x>", 1);
+            this.store.Explorer("Personal Folders/Inbox", a);
+            this.store.Start();
+            this.store.Find("arch", "\\\\Personal Folders\\Archive");
+            this.store.Call("stripMenuItemAddFav_Click", null, EventArgs.Empty);
+            ListView favourites = this.store.Get<ListView>("listViewFav");
+            Point point = favourites.PointToScreen(new Point(favourites.Items[0].Bounds.X + 5, favourites.Items[0].Bounds.Y + 5));
+
+            this.store.Call("listViewFav_DragDrop", favourites, new DragEventArgs(new DataObject("RenPrivateMessages", new MemoryStream()), 0, point.X, point.Y, DragDropEffects.Move, DragDropEffects.None));
+
+            Assert.True(File.Exists(this.store.PathOf("Personal Folders/Archive/a.eml")));
+            Assert.Equal("1 email has been moved from 'Inbox' to 'Archive'", this.store.Status);
+        }
+
+        [Fact]
         public void Move_WithSeveralFoldersSelectedIsRefused()
         {
             string a = this.store.Mail("Personal Folders/Inbox/a.eml", "<a@x>", 1);

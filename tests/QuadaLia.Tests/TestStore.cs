@@ -65,6 +65,10 @@ namespace QuadaLia.Tests
         public Form1 Start()
         {
             this.Form = new Form1();
+            // Away from the screen edges, so that the window neither docks nor hides unless saved
+            // settings place it there.
+            this.Form.StartPosition = FormStartPosition.Manual;
+            this.Form.Location = new System.Drawing.Point(100, 60);
             this.Form.Show();
             this.WaitFor(() => this.Get<ListView>("listView1").Enabled);
             return this.Form;
