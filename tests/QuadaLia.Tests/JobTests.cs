@@ -172,8 +172,7 @@ namespace QuadaLia.Tests
 
             this.store.Call("ToolStripMenuItemDuplicate_Click", null, EventArgs.Empty);
             Assert.True(Form1.DuplicateEmailCheck);
-            string arriving = this.store.Mail("arriving.eml", "<same@x>", 0);
-            File.Move(this.store.PathOf(arriving), this.store.PathOf("Personal Folders/Inbox/new.eml"));
+            this.store.Deliver("new.eml", "<same@x>");
 
             this.store.WaitFor(() => File.Exists(this.store.PathOf("Personal Folders/Deleted Items/new.eml")));
             Assert.True(File.Exists(this.store.PathOf("Personal Folders/Inbox/old.eml")));

@@ -147,8 +147,7 @@ namespace QuadaLia.Tests
             this.store.Mail("Personal Folders/Inbox/old.eml", "<same@x>", 30);
             this.store.Start();
             this.store.Call("ToolStripMenuItemDuplicate_Click", null, EventArgs.Empty);
-            string arriving = this.store.Mail("arriving.eml", "<same@x>", 0);
-            File.Move(this.store.PathOf(arriving), this.store.PathOf("Personal Folders/Inbox/new.eml"));
+            this.store.Deliver("new.eml", "<same@x>");
             System.Threading.Thread.Sleep(1500);
 
             Assert.True(File.Exists(this.store.PathOf("Personal Folders/Inbox/new.eml")));
@@ -161,8 +160,7 @@ namespace QuadaLia.Tests
             this.store.Start();
             this.store.Call("ToolStripMenuItemDuplicate_Click", null, EventArgs.Empty);
             this.store.Call("ToolStripMenuItemDuplicate_Click", null, EventArgs.Empty);
-            string arriving = this.store.Mail("arriving.eml", "<same@x>", 0);
-            File.Move(this.store.PathOf(arriving), this.store.PathOf("Personal Folders/Inbox/new.eml"));
+            this.store.Deliver("new.eml", "<same@x>");
             System.Threading.Thread.Sleep(1500);
 
             Assert.False(Form1.DuplicateEmailCheck);

@@ -52,6 +52,15 @@ namespace QuadaLia.Tests
         }
 
         /// <summary>
+        /// A new mail arrives in the Inbox of the first store, written whole elsewhere first.
+        /// </summary>
+        public void Deliver(string name, string messageID)
+        {
+            this.Mail(name, messageID, 0);
+            File.Move(this.PathOf(name), this.PathOf("Personal Folders/Inbox/" + name));
+        }
+
+        /// <summary>
         /// Outlook's window shows the folder with these mails selected.
         /// </summary>
         public void Explorer(string folder, params string[] selection)
