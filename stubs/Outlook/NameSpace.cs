@@ -11,7 +11,7 @@ namespace Microsoft.Office.Interop.Outlook
         /// </summary>
         public Folders Folders
         {
-            get { return new Folders(Store.Root); }
+            get { return Store.Stores(); }
         }
 
         /// <summary>

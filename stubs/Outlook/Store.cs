@@ -12,10 +12,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         private static readonly HashSet<string> ownMoves = new HashSet<string>();
 
-        /// <summary>
-        /// The root folder; when it holds no store, "Personal Folders" is made with "Inbox" and
-        /// "Deleted Items", as a new Outlook profile has.
-        /// </summary>
         public static string Root
         {
             get
@@ -25,14 +21,23 @@ namespace Microsoft.Office.Interop.Outlook
                 {
                     root = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "OutlookStore");
                 }
-                root = System.IO.Path.GetFullPath(root);
-                if (!Directory.Exists(root) || Directory.GetDirectories(root).Length == 0)
-                {
-                    Directory.CreateDirectory(System.IO.Path.Combine(root, "Personal Folders", "Inbox"));
-                    Directory.CreateDirectory(System.IO.Path.Combine(root, "Personal Folders", "Deleted Items"));
-                }
-                return root;
+                return System.IO.Path.GetFullPath(root);
             }
+        }
+
+        /// <summary>
+        /// The stores; when the root holds none, "Personal Folders" is made with "Inbox" and
+        /// "Deleted Items", as a new Outlook profile has.
+        /// </summary>
+        public static Folders Stores()
+        {
+            string root = Root;
+            if (!Directory.Exists(root) || Directory.GetDirectories(root).Length == 0)
+            {
+                Directory.CreateDirectory(System.IO.Path.Combine(root, "Personal Folders", "Inbox"));
+                Directory.CreateDirectory(System.IO.Path.Combine(root, "Personal Folders", "Deleted Items"));
+            }
+            return new Folders(root);
         }
 
         /// <summary>
