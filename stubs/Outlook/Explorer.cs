@@ -30,9 +30,10 @@ namespace Microsoft.Office.Interop.Outlook
                 List<MailItem> mails = new List<MailItem>();
                 for (int i = 1; i < this.lines.Length; i++)
                 {
-                    if (this.lines[i].Trim() != "" && File.Exists(Store.PathOf(this.lines[i].Trim())))
+                    string entryID = this.lines[i].Trim();
+                    if (entryID != "" && File.Exists(Store.PathOf(entryID)))
                     {
-                        mails.Add(new MailItem(Store.PathOf(this.lines[i].Trim())));
+                        mails.Add(new MailItem(Store.PathOf(entryID)));
                     }
                 }
                 return new Selection(mails);

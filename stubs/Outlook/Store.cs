@@ -4,13 +4,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Outlook
 {
     internal static class Store
     {
-        private static readonly HashSet<string> ownMoves = new HashSet<string>();
+        /// <summary>
+        /// The stand-in's own moves, by target path, with the time each was made.
+        /// </summary>
+        private static readonly Dictionary<string, DateTime> ownMoves = new Dictionary<string, DateTime>();
 
         public static string Root
         {
@@ -72,14 +76,23 @@ namespace Microsoft.Office.Interop.Outlook
         {
             lock (ownMoves)
             {
-                ownMoves.Add(System.IO.Path.GetFullPath(path));
+                ownMoves[System.IO.Path.GetFullPath(path)] = DateTime.Now;
             }
         }
 
+        /// <summary>
+        /// Whether the file just arrived through the stand-in's own move. A move whose arrival no
+        /// watcher saw counts for a few seconds only, so it can't hide a later delivery of a mail
+        /// with the same name.
+        /// </summary>
         public static bool TakeOwnMove(string path)
         {
             lock (ownMoves)
             {
+                foreach (string old in ownMoves.Where(move => move.Value < DateTime.Now.AddSeconds(-10)).Select(move => move.Key).ToList())
+                {
+                    ownMoves.Remove(old);
+                }
                 return ownMoves.Remove(System.IO.Path.GetFullPath(path));
             }
         }
@@ -89,17 +102,11 @@ namespace Microsoft.Office.Interop.Outlook
         /// </summary>
         public static List<MailItem> MailsIn(string directory)
         {
-            List<MailItem> mails = new List<MailItem>();
-            foreach (string file in Directory.GetFiles(directory, "*.eml"))
-            {
-                mails.Add(new MailItem(file));
-            }
-            mails.Sort((a, b) =>
-            {
-                int c = a.ReceivedTime.CompareTo(b.ReceivedTime);
-                return c != 0 ? c : string.CompareOrdinal(System.IO.Path.GetFileName(a.Path), System.IO.Path.GetFileName(b.Path));
-            });
-            return mails;
+            return Directory.GetFiles(directory, "*.eml")
+                .Select(file => new MailItem(file))
+                .OrderBy(mail => mail.ReceivedTime)
+                .ThenBy(mail => System.IO.Path.GetFileName(mail.Path), StringComparer.Ordinal)
+                .ToList();
         }
     }
 }

@@ -38,13 +38,18 @@ namespace OutlookHost
                 return;
             }
             Harmony harmony = new Harmony("QuadaLia.OutlookHost");
-            harmony.Patch(typeof(Type).GetMethod("GetTypeFromProgID", new Type[] { typeof(string), typeof(bool) }),
-                new HarmonyMethod(typeof(Host).GetMethod("GetTypeFromProgID", BindingFlags.NonPublic | BindingFlags.Static)));
-            harmony.Patch(typeof(Marshal).GetMethod("ReleaseComObject", new Type[] { typeof(object) }),
-                new HarmonyMethod(typeof(Host).GetMethod("ReleaseComObject", BindingFlags.NonPublic | BindingFlags.Static)));
-            harmony.Patch(typeof(Process).GetMethod("GetProcessesByName", new Type[] { typeof(string) }),
-                new HarmonyMethod(typeof(Host).GetMethod("GetProcessesByName", BindingFlags.NonPublic | BindingFlags.Static)));
+            Prefix(harmony, typeof(Type), "GetTypeFromProgID", typeof(string), typeof(bool));
+            Prefix(harmony, typeof(Marshal), "ReleaseComObject", typeof(object));
+            Prefix(harmony, typeof(Process), "GetProcessesByName", typeof(string));
             installed = true;
+        }
+
+        /// <summary>
+        /// Puts this class's method of the same name in front of the public method.
+        /// </summary>
+        private static void Prefix(Harmony harmony, Type type, string name, params Type[] parameters)
+        {
+            harmony.Patch(type.GetMethod(name, parameters), new HarmonyMethod(typeof(Host).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)));
         }
 
         /// <summary>
