@@ -1089,16 +1089,22 @@ namespace QuadaLia
 
         /// <summary>
         /// disappeared is set first so that docking and disappear do nothing while the form is
-        /// closing. Favourites and window settings are saved on every close.
+        /// closing, and attached is cleared so that appear does nothing either. Favourites and
+        /// window settings are saved on every close, but the favourites only once they are loaded:
+        /// while the folder list is being rebuilt fav.lst still holds them.
         /// </summary>
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
             disappeared = true;
+            attached = 0;
             if (df != null)
             {
                 df.Close();
             }
-            serializeFav();
+            if (listViewFav.Enabled)
+            {
+                serializeFav();
+            }
             serializeConfig();
             if (sthread != null)
             {

@@ -203,6 +203,13 @@ namespace QuadaLia.Tests
             Assert.Equal(new[] { "Personal Folders/Archive/2025" }, File.ReadAllLines(TestStore.FavFile));
             Assert.Equal(150, Settings.Default.top);
             Assert.Equal(200, Settings.Default.left);
+
+            // Closed while a refresh has not brought the favourites back yet, fav.lst keeps them.
+            form = this.store.Start();
+            this.store.Call("ToolStripMenuItemRefresh_Click", null, EventArgs.Empty);
+            form.Close();
+            this.store.WaitFor(() => !this.store.Get<System.ComponentModel.BackgroundWorker>("backgroundWorker1").IsBusy);
+            Assert.Equal(new[] { "Personal Folders/Archive/2025" }, File.ReadAllLines(TestStore.FavFile));
         }
 
         [Fact]
@@ -224,6 +231,10 @@ namespace QuadaLia.Tests
             form.appear();
             Assert.True(form.Visible);
             Assert.False(form.df.Visible);
+
+            // A mouse move after Exit has nothing to bring back.
+            this.store.Call("ToolStripMenuItemExit_Click", null, EventArgs.Empty);
+            form.appear();
         }
 
         [Fact]
