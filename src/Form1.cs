@@ -2029,17 +2029,17 @@ namespace QuadaLia
                 return;
             }
             int rtn = 10;
-            if (this.Left < rtn)
+            Rectangle s = System.Windows.Forms.SystemInformation.VirtualScreen;
+            if (this.Left - s.Left < rtn)
             {
-                this.Left = 0;
+                this.Left = s.Left;
                 attached = 1;
                 this.ControlBox = false;
                 return;
             }
-            Size s= System.Windows.Forms.SystemInformation.PrimaryMonitorSize;
-            if ((s.Width - (this.Left + this.Width)) < rtn)
+            if ((s.Right - (this.Left + this.Width)) < rtn)
             {
-                this.Left = System.Windows.Forms.SystemInformation.PrimaryMonitorSize.Width - this.Width;
+                this.Left = s.Right - this.Width;
                 attached = 2;
                 this.ControlBox = false;
                 return;
@@ -2049,10 +2049,10 @@ namespace QuadaLia
             this.ControlBox = true;
         }
         /// <summary>
-        /// Snaps the proposed rectangle to the left or right edge of the primary monitor when it
-        /// comes within 10 pixels, keeping its width. For a 1920-wide screen and a 364-wide window,
-        /// Left=7 becomes Left=0, Right=364. Right=1915 leaves a 5-pixel gap, so it becomes
-        /// Left=1556, Right=1920. attached records the edge: 0 none, 1 left, 2 right. ControlBox is
+        /// Snaps the proposed rectangle to the left or right edge of the desktop, all monitors
+        /// together, when it comes within 10 pixels, keeping its width. For a 1920-wide screen and
+        /// a 364-wide window, Left=7 becomes Left=0, Right=364. Right=1915 leaves a 5-pixel gap,
+        /// so it becomes Left=1556, Right=1920. attached records the edge: 0 none, 1 left, 2 right. ControlBox is
         /// only toggled when that state changes, so repeated WM_MOVING messages on the same edge do
         /// not restyle the window each time.
         /// </summary>
@@ -2068,10 +2068,11 @@ namespace QuadaLia
                 return false;
             }       
             int rtn = 10;
-            if (rect.Left < rtn)
+            Rectangle s = System.Windows.Forms.SystemInformation.VirtualScreen;
+            if (rect.Left - s.Left < rtn)
             {
-                rect.Right = rect.Right - rect.Left;
-                rect.Left = 0;
+                rect.Right = rect.Right - rect.Left + s.Left;
+                rect.Left = s.Left;
                 if (attached != 1)
                 {
                     this.ControlBox = false;
@@ -2079,11 +2080,10 @@ namespace QuadaLia
                 attached = 1;
                 return true;
             }
-            Size s = System.Windows.Forms.SystemInformation.PrimaryMonitorSize;
-            if ((s.Width - rect.Right) < rtn)
+            if ((s.Right - rect.Right) < rtn)
             {
-                rect.Left = System.Windows.Forms.SystemInformation.PrimaryMonitorSize.Width - (rect.Right - rect.Left);
-                rect.Right = System.Windows.Forms.SystemInformation.PrimaryMonitorSize.Width;
+                rect.Left = s.Right - (rect.Right - rect.Left);
+                rect.Right = s.Right;
                 if (attached != 2)
                 {
                     this.ControlBox = false;
@@ -2141,11 +2141,11 @@ namespace QuadaLia
                         df.Width = width;
                         if (attached == 1)
                         {
-                            df.Left = 0;
+                            df.Left = System.Windows.Forms.SystemInformation.VirtualScreen.Left;
                         }
                         else if (attached == 2)
                         {
-                            df.Left = System.Windows.Forms.SystemInformation.PrimaryMonitorSize.Width - width;
+                            df.Left = System.Windows.Forms.SystemInformation.VirtualScreen.Right - width;
                         }
                         df.TopMost = true;
                         // The strip is owned by this form so that it closes and minimizes together

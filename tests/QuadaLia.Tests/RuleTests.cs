@@ -173,7 +173,7 @@ namespace QuadaLia.Tests
             this.store.Start();
             MethodInfo dockingRect = typeof(Form1).GetMethod("docking_rect", BindingFlags.NonPublic | BindingFlags.Instance);
             Type rectType = typeof(Form1).GetNestedType("RECT", BindingFlags.NonPublic);
-            int screen = SystemInformation.PrimaryMonitorSize.Width;
+            int screen = SystemInformation.VirtualScreen.Right;
             Func<int, int, object[]> drag = (left, right) =>
             {
                 object rect = Activator.CreateInstance(rectType);
@@ -186,6 +186,9 @@ namespace QuadaLia.Tests
 
             Assert.Equal(new object[] { true, screen - 300, screen }, drag(screen - 305, screen - 5));
             Assert.Equal(new object[] { false, screen - 320, screen - 20 }, drag(screen - 320, screen - 20));
+            // On the second monitor, right of the primary one and clear of the desktop's edges.
+            int primary = SystemInformation.PrimaryMonitorSize.Width;
+            Assert.Equal(new object[] { false, primary + 100, primary + 400 }, drag(primary + 100, primary + 400));
         }
 
         [Fact]
