@@ -546,12 +546,21 @@ namespace QuadaLia
             }
         }
         /// <summary>
-        /// Handler for new-mail arrival. The id string is passed to GetItemFromID as given, with
-        /// the inbox's store id. Any exception is swallowed so a bad item never surfaces to the
-        /// user.
+        /// Handler for new-mail arrival. Mails that arrive together come as one list of entry ids
+        /// separated by commas, and each is checked on its own. An id is passed to GetItemFromID
+        /// with the inbox's store id. Any exception is swallowed so a bad item never surfaces to
+        /// the user.
         /// </summary>
         private static void outLookApp_NewMailEx(string EntryIDCollection)
         {
+            if (EntryIDCollection.Contains(","))
+            {
+                foreach (String entryID in EntryIDCollection.Split(','))
+                {
+                    outLookApp_NewMailEx(entryID);
+                }
+                return;
+            }
             try
             {
                 Microsoft.Office.Interop.Outlook.Application newoa = new Microsoft.Office.Interop.Outlook.ApplicationClass();
@@ -670,6 +679,7 @@ namespace QuadaLia
                                             {
                                                 newMail.Move(bakFolder);
                                                 Marshal.ReleaseComObject(oItem);
+                                                break;
                                             }
                                     header = null;
                                     messid = null;
@@ -927,8 +937,8 @@ namespace QuadaLia
         }
         /// <summary>
         /// Rebuilds oalist from every top-level store folder. It runs as the background worker's
-        /// DoWork. The count label shows the total on success; on failure the list keeps whatever
-        /// was gathered before the error.
+        /// DoWork, so the status labels are set on the window's thread. The count label shows the
+        /// total on success; on failure the list keeps whatever was gathered before the error.
         /// </summary>
         public void SetArrayListAll()
         {
@@ -936,7 +946,7 @@ namespace QuadaLia
             Microsoft.Office.Interop.Outlook.Folders folders;
             Microsoft.Office.Interop.Outlook.MAPIFolder folder;
             oalist.Clear();
-            toolStripStatusLabel2.Text = "Checking Outlook Folders...";
+            this.Invoke((MethodInvoker)delegate { toolStripStatusLabel2.Text = "Checking Outlook Folders..."; });
             try
             {
                 Microsoft.Office.Interop.Outlook.Application oa = new Microsoft.Office.Interop.Outlook.ApplicationClass();
@@ -961,8 +971,11 @@ namespace QuadaLia
                 folders = null;
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
-                toolStripStatusLabel1.Text = oalist.Count.ToString() + " folders";
-                toolStripStatusLabel2.Text = "";
+                this.Invoke((MethodInvoker)delegate
+                {
+                    toolStripStatusLabel1.Text = oalist.Count.ToString() + " folders";
+                    toolStripStatusLabel2.Text = "";
+                });
             }
             catch (Exception ex)
             {

@@ -192,9 +192,11 @@ namespace QuadaLia
 
                 Marshal.ReleaseComObject(outlookNameSpace);
                 Marshal.ReleaseComObject(folderInbox);
+                Marshal.ReleaseComObject(app);
 
                 outlookNameSpace = null;
                 folderInbox = null;
+                app = null;
 
                 emailList.Clear();
 
