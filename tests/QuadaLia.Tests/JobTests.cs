@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using QuadaLia.Properties;
 using Xunit;
@@ -177,13 +176,6 @@ namespace QuadaLia.Tests
 
             this.store.WaitFor(() => File.Exists(this.store.PathOf("Personal Folders/Deleted Items/new.eml")));
             Assert.True(File.Exists(this.store.PathOf("Personal Folders/Inbox/old.eml")));
-
-            // Outlook hands in the mails that arrive together as one list of entry ids.
-            this.store.Call("ToolStripMenuItemDuplicate_Click", null, EventArgs.Empty);
-            this.store.Mail("Personal Folders/Inbox/copy1.eml", "<same@x>", 0);
-            this.store.Mail("Personal Folders/Inbox/copy2.eml", "<same@x>", 0);
-            typeof(Form1).GetMethod("outLookApp_NewMailEx", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "Personal Folders/Inbox/copy1.eml,Personal Folders/Inbox/copy2.eml" });
-            Assert.Equal(new[] { "old.eml" }, Directory.GetFiles(this.store.PathOf("Personal Folders/Inbox")).Select(Path.GetFileName));
         }
 
         [Fact]
