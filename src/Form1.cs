@@ -2065,9 +2065,9 @@ namespace QuadaLia
         /// Snaps the proposed rectangle to the left or right edge of the desktop, all monitors
         /// together, when it comes within 10 pixels, keeping its width. For a 1920-wide screen and
         /// a 364-wide window, Left=7 becomes Left=0, Right=364. Right=1915 leaves a 5-pixel gap,
-        /// so it becomes Left=1556, Right=1920. attached records the edge: 0 none, 1 left, 2 right. ControlBox is
-        /// only toggled when that state changes, so repeated WM_MOVING messages on the same edge do
-        /// not restyle the window each time.
+        /// so it becomes Left=1556, Right=1920. attached records the edge: 0 none, 1 left, 2 right.
+        /// ControlBox is only toggled when that state changes, so repeated WM_MOVING messages on
+        /// the same edge do not restyle the window each time.
         /// </summary>
         private Boolean docking_rect(ref RECT rect)
         {

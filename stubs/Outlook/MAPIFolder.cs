@@ -89,11 +89,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         internal Folders(string path)
         {
-            List<string> names = new List<string>();
-            foreach (string directory in Directory.GetDirectories(path))
-            {
-                names.Add(directory);
-            }
+            List<string> names = new List<string>(Directory.GetDirectories(path));
             names.Sort(string.CompareOrdinal);
             foreach (string name in names)
             {
