@@ -52,8 +52,8 @@ namespace QuadaLia
         private ImageList imageList2;
         private ToolStripMenuItem toolStripMenuItemAddFav;
         private ContextMenuStrip contextMenuStrip2;
-        private ToolStripMenuItem toolStripMenuItem1;
-        private ToolStripMenuItem toolStripMenuItem3;
+        private ToolStripMenuItem toolStripMenuItemFavMoveTo;
+        private ToolStripMenuItem toolStripMenuItemRemoveFav;
         private Size sizeOriginal;
         private bool minimized;
         /// <summary>
@@ -136,8 +136,8 @@ namespace QuadaLia
             this.panel3 = new System.Windows.Forms.Panel();
             this.splitter1 = new System.Windows.Forms.Splitter();
             this.contextMenuStrip2 = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem();
+            this.toolStripMenuItemFavMoveTo = new System.Windows.Forms.ToolStripMenuItem();
+            this.toolStripMenuItemRemoveFav = new System.Windows.Forms.ToolStripMenuItem();
             this.ToolStripMenuItemRemoveDup2 = new System.Windows.Forms.ToolStripMenuItem();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.backgroundWorker1 = new System.ComponentModel.BackgroundWorker();
@@ -416,26 +416,26 @@ namespace QuadaLia
             // contextMenuStrip2
             // 
             this.contextMenuStrip2.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripMenuItem1,
-            this.toolStripMenuItem3,
+            this.toolStripMenuItemFavMoveTo,
+            this.toolStripMenuItemRemoveFav,
             this.ToolStripMenuItemRemoveDup2});
-            this.contextMenuStrip2.Name = "contextMenuStrip1";
+            this.contextMenuStrip2.Name = "contextMenuStrip2";
             this.contextMenuStrip2.Size = new System.Drawing.Size(234, 70);
             this.contextMenuStrip2.Opening += new System.ComponentModel.CancelEventHandler(this.contextMenuStrip2_Opening);
             // 
-            // toolStripMenuItem1
+            // toolStripMenuItemFavMoveTo
             // 
-            this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-            this.toolStripMenuItem1.Size = new System.Drawing.Size(233, 22);
-            this.toolStripMenuItem1.Text = "&Move selected mails to this folder";
-            this.toolStripMenuItem1.Click += new System.EventHandler(this.toolStripMenuItem1_Click);
+            this.toolStripMenuItemFavMoveTo.Name = "toolStripMenuItemFavMoveTo";
+            this.toolStripMenuItemFavMoveTo.Size = new System.Drawing.Size(233, 22);
+            this.toolStripMenuItemFavMoveTo.Text = "&Move selected mails to this folder";
+            this.toolStripMenuItemFavMoveTo.Click += new System.EventHandler(this.toolStripMenuItemFavMoveTo_Click);
             // 
-            // toolStripMenuItem3
+            // toolStripMenuItemRemoveFav
             // 
-            this.toolStripMenuItem3.Name = "toolStripMenuItem3";
-            this.toolStripMenuItem3.Size = new System.Drawing.Size(233, 22);
-            this.toolStripMenuItem3.Text = "Remove from Favorite";
-            this.toolStripMenuItem3.Click += new System.EventHandler(this.toolStripMenuItem3_Click);
+            this.toolStripMenuItemRemoveFav.Name = "toolStripMenuItemRemoveFav";
+            this.toolStripMenuItemRemoveFav.Size = new System.Drawing.Size(233, 22);
+            this.toolStripMenuItemRemoveFav.Text = "Remove from Favorite";
+            this.toolStripMenuItemRemoveFav.Click += new System.EventHandler(this.toolStripMenuItemRemoveFav_Click);
             // 
             // ToolStripMenuItemRemoveDup2
             // 
@@ -1647,11 +1647,11 @@ namespace QuadaLia
                 }
                 if (listViewFav.SelectedItems.Count > 1)
                 {
-                    toolStripMenuItem1.Enabled = false;
+                    toolStripMenuItemFavMoveTo.Enabled = false;
                 }
                 else
                 {
-                    toolStripMenuItem1.Enabled = true;
+                    toolStripMenuItemFavMoveTo.Enabled = true;
                 }
 
                 contextMenuStrip2.Show(System.Windows.Forms.Control.MousePosition);
@@ -1659,7 +1659,7 @@ namespace QuadaLia
 
         }
 
-        private void toolStripMenuItem3_Click(object sender, EventArgs e)
+        private void toolStripMenuItemRemoveFav_Click(object sender, EventArgs e)
         {
             if (listViewFav.SelectedItems.Count == 0)
             {
@@ -1673,7 +1673,7 @@ namespace QuadaLia
             serializeFav();
         }
 
-        private void toolStripMenuItem1_Click(object sender, EventArgs e)
+        private void toolStripMenuItemFavMoveTo_Click(object sender, EventArgs e)
         {
             updateStatus("");
             if (listViewFav.SelectedItems.Count == 0)
@@ -2384,12 +2384,12 @@ namespace QuadaLia
         {
             if (listViewFav.SelectedItems.Count > 1)
             {
-                this.toolStripMenuItem1.Enabled = false;
+                this.toolStripMenuItemFavMoveTo.Enabled = false;
                 this.ToolStripMenuItemRemoveDup2.Enabled = false;
             }
             else
             {
-                this.toolStripMenuItem1.Enabled = true;
+                this.toolStripMenuItemFavMoveTo.Enabled = true;
                 this.ToolStripMenuItemRemoveDup2.Enabled = true;
             }
 
