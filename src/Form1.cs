@@ -774,7 +774,7 @@ namespace QuadaLia
                 if (folder.Name.IndexOf(Keyword) > 0) // in case of deep folder
                 {
                     ListViewItem lvi;
-                    lvi = new ListViewItem(folder.Name, (int)0);
+                    lvi = new ListViewItem(folder.Name, 0);
                     lvi.SubItems.Add(folder.FullFolderPath);
                     listView1.Items.Add(lvi);
                 }
@@ -806,7 +806,7 @@ namespace QuadaLia
                 if (keyword == "")
                 {
                     ListViewItem lvi;
-                    lvi = new ListViewItem(oa.folder, (int)0);
+                    lvi = new ListViewItem(oa.folder, 0);
                     lvi.Tag = i;
                     lvi.SubItems.Add(oa.fullpath);
                     listView1.Items.Add(lvi);
@@ -815,7 +815,7 @@ namespace QuadaLia
                 if (oaname.IndexOf(keyword) >= 0)
                 {
                     ListViewItem lvi;
-                    lvi = new ListViewItem(oa.folder, (int)0);
+                    lvi = new ListViewItem(oa.folder, 0);
                     lvi.Tag = i;
                     lvi.SubItems.Add(oa.fullpath);
                     listView1.Items.Add(lvi);
@@ -1891,7 +1891,7 @@ namespace QuadaLia
                     if (found >= 0)
                     {
                         ListViewItem lvi;
-                        lvi = new ListViewItem(item.folder, (int)0);
+                        lvi = new ListViewItem(item.folder, 0);
                         lvi.Tag = found;
                         lvi.SubItems.Add(item.fullpath);
                         listViewFav.Items.Add(lvi);
@@ -2305,7 +2305,6 @@ namespace QuadaLia
             Microsoft.Office.Interop.Outlook.NameSpace nsSpace = newoa.GetNamespace("MAPI");
             Microsoft.Office.Interop.Outlook.MAPIFolder inboxFolder = nsSpace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
 
-            OutlookHelper oh = new OutlookHelper();
             dcform = new DuplicateCheck();
             dcform.Folder = inboxFolder;
             if (this.TopMost)
@@ -2343,7 +2342,6 @@ namespace QuadaLia
             Microsoft.Office.Interop.Outlook.NameSpace nsSpace = newoa.GetNamespace("MAPI");
             Microsoft.Office.Interop.Outlook.MAPIFolder inboxFolder = nsSpace.GetFolderFromID(item.entryid, item.storeid);
             
-            OutlookHelper oh = new OutlookHelper();
             dcform = new DuplicateCheck();
             dcform.Folder = inboxFolder;
             if (this.TopMost)
@@ -2411,7 +2409,6 @@ namespace QuadaLia
             Microsoft.Office.Interop.Outlook.NameSpace nsSpace = newoa.GetNamespace("MAPI");
             Microsoft.Office.Interop.Outlook.MAPIFolder inboxFolder = nsSpace.GetFolderFromID(item.entryid, item.storeid);
 
-            OutlookHelper oh = new OutlookHelper();
             dcform = new DuplicateCheck();
             dcform.Folder = inboxFolder;
             if (this.TopMost)

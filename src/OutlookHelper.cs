@@ -30,13 +30,8 @@ public class OutlookEmail : IComparable
 
     public int CompareTo(Object obj)
     {
-        {
-            OutlookEmail m = (OutlookEmail)obj;
-            int t;
-            t = this.messageid.CompareTo(m.messageid);
-
-            return t;
-        }
+        OutlookEmail m = (OutlookEmail)obj;
+        return this.messageid.CompareTo(m.messageid);
     }
 
     public override bool Equals(object obj)
