@@ -1241,7 +1241,6 @@ namespace QuadaLia
                     }
 
                 }
-                {
                 Microsoft.Office.Interop.Outlook.MAPIFolder sf = mailapp.ActiveExplorer().CurrentFolder;
                 String s = "";
                 if (moved == 1)
@@ -1265,7 +1264,6 @@ namespace QuadaLia
                 sf = null;
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
-                }
             }
             catch (Exception ex)
             {

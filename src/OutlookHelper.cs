@@ -60,147 +60,145 @@ namespace QuadaLia
         /// </summary>
         public int DuplicateCheck(MAPIFolder tfolder)
         {
+            int t = tfolder.Items.Count;
+
+            ArrayList emailList = new ArrayList(t);
+
+            int n = 0;
+            MailItem tmailItem = null;
+            string header = null;
+            string messageid = null;
+            Fabric fabric = new Fabric();
+
+            t = tfolder.Items.Count;
+
+            int pc =0;
+            foreach (object tobject in tfolder.Items)
             {
-                int t = tfolder.Items.Count;
+                // Computed before n is incremented, so the first report is 0. For example, the
+                // 50th item of 200 reports 24.
+                pc = (int)(((float)n) / ((float)t) * 100);
+                if (updateStatus != null) updateStatus.Invoke(pc);
 
-                ArrayList emailList = new ArrayList(t);
-
-                int n = 0;
-                MailItem tmailItem = null;
-                string header = null;
-                string messageid = null;
-                Fabric fabric = new Fabric();
-
-                t = tfolder.Items.Count;
-
-                int pc =0;
-                foreach (object tobject in tfolder.Items)
+                n++;
+                try
                 {
-                    // Computed before n is incremented, so the first report is 0. For example, the
-                    // 50th item of 200 reports 24.
-                    pc = (int)(((float)n) / ((float)t) * 100);
-                    if (updateStatus != null) updateStatus.Invoke(pc);
-
-                    n++;
-                    try
+                    // Items that are not MailItem are skipped. An error on a single item is
+                    // swallowed so the rest of the folder is still scanned.
+                    tmailItem = tobject as MailItem;
+                    if (tmailItem != null)
                     {
-                        // Items that are not MailItem are skipped. An error on a single item is
-                        // swallowed so the rest of the folder is still scanned.
-                        tmailItem = tobject as MailItem;
-                        if (tmailItem != null)
+                        header = fabric.ReadMessageHeader(tmailItem.MAPIOBJECT);
+
+                        if (header != null && header != "")
                         {
-                            header = fabric.ReadMessageHeader(tmailItem.MAPIOBJECT);
+                            messageid = EmailHeaderParse.GetMessID(header).Trim();
 
-                            if (header != null && header != "")
+                            if (messageid != null && messageid != "")
                             {
-                                messageid = EmailHeaderParse.GetMessID(header).Trim();
-
-                                if (messageid != null && messageid != "")
-                                {
-                                    emailList.Add(new OutlookEmail(tmailItem.EntryID, messageid));
-                                }
-
-                                header = null;
-                                messageid = null;
+                                emailList.Add(new OutlookEmail(tmailItem.EntryID, messageid));
                             }
 
                             header = null;
                             messageid = null;
-
-                            // Releasing each item inside the loop keeps COM references from piling
-                            // up over large folders.
-                            Marshal.ReleaseComObject(tmailItem);
-                            tmailItem = null;
                         }
-                    }
-                    catch (System.Exception)
-                    {
 
+                        header = null;
+                        messageid = null;
+
+                        // Releasing each item inside the loop keeps COM references from piling
+                        // up over large folders.
+                        Marshal.ReleaseComObject(tmailItem);
+                        tmailItem = null;
                     }
                 }
-
-                if (updateStatus != null) updateStatus.Invoke(0);
-
-                int r = 0;
-
-                OutlookApp app = new OutlookApp();
-                NameSpace outlookNameSpace = app.GetNamespace("MAPI");
-
-                MAPIFolder folderInbox = outlookNameSpace.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems);
-                MailItem tmailitem = null;
-
-                OutlookEmail om = null;
-                OutlookEmail om1 = null;
-
-                t = emailList.Count;
-
-                while (emailList.Count > 0)
+                catch (System.Exception)
                 {
-                    try
+
+                }
+            }
+
+            if (updateStatus != null) updateStatus.Invoke(0);
+
+            int r = 0;
+
+            OutlookApp app = new OutlookApp();
+            NameSpace outlookNameSpace = app.GetNamespace("MAPI");
+
+            MAPIFolder folderInbox = outlookNameSpace.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems);
+            MailItem tmailitem = null;
+
+            OutlookEmail om = null;
+            OutlookEmail om1 = null;
+
+            t = emailList.Count;
+
+            while (emailList.Count > 0)
+            {
+                try
+                {
+                    om1 = (OutlookEmail)emailList[0];
+                    // Progress counts entries consumed from the list. For example, 40 of 100
+                    // entries removed reports 40.
+                    pc = (int)(((float)t - emailList.Count) / ((float)t) * 100);
+                    if (updateStatus != null) updateStatus.Invoke(pc);
+
+                    if (om1 != null)
                     {
-                        om1 = (OutlookEmail)emailList[0];
-                        // Progress counts entries consumed from the list. For example, 40 of 100
-                        // entries removed reports 40.
-                        pc = (int)(((float)t - emailList.Count) / ((float)t) * 100);
-                        if (updateStatus != null) updateStatus.Invoke(pc);
-
-                        if (om1 != null)
+                        // Taking the kept entry out first means IndexOf can only find its
+                        // copies.
+                        emailList.RemoveAt(0);
+                        int i = 0;
+                        while ((i = emailList.IndexOf(om1)) >= 0)
                         {
-                            // Taking the kept entry out first means IndexOf can only find its
-                            // copies.
-                            emailList.RemoveAt(0);
-                            int i = 0;
-                            while ((i = emailList.IndexOf(om1)) >= 0)
+                            om = (OutlookEmail)emailList[i];
+
+                            if (om != null)
                             {
-                                om = (OutlookEmail)emailList[i];
+                                // The copy is looked up by entry id within the store of the
+                                // scanned folder.
+                                tmailitem = (MailItem)outlookNameSpace.GetItemFromID(om.entryid, tfolder.StoreID);
+                                tmailitem.Move(folderInbox);
 
-                                if (om != null)
+                                emailList.RemoveAt(i);
+
+                                r++;
+
+                                om = null;
+
+                                if (tmailitem != null)
                                 {
-                                    // The copy is looked up by entry id within the store of the
-                                    // scanned folder.
-                                    tmailitem = (MailItem)outlookNameSpace.GetItemFromID(om.entryid, tfolder.StoreID);
-                                    tmailitem.Move(folderInbox);
-
-                                    emailList.RemoveAt(i);
-
-                                    r++;
-
-                                    om = null;
-
-                                    if (tmailitem != null)
-                                    {
-                                        Marshal.ReleaseComObject(tmailitem);
-                                        tmailitem = null;
-                                    }
+                                    Marshal.ReleaseComObject(tmailitem);
+                                    tmailitem = null;
                                 }
                             }
-                            om1 = null;
                         }
-                    }
-                    catch (System.Exception)
-                    {
-                        
+                        om1 = null;
                     }
                 }
-
-                if (updateStatus != null) updateStatus.Invoke(100);
-
-                Marshal.ReleaseComObject(outlookNameSpace);
-                Marshal.ReleaseComObject(folderInbox);
-                Marshal.ReleaseComObject(app);
-
-                outlookNameSpace = null;
-                folderInbox = null;
-                app = null;
-
-                emailList.Clear();
-
-                emailList = null;
-                om1 = null;
-                om = null;
-
-                return r;
+                catch (System.Exception)
+                {
+                    
+                }
             }
+
+            if (updateStatus != null) updateStatus.Invoke(100);
+
+            Marshal.ReleaseComObject(outlookNameSpace);
+            Marshal.ReleaseComObject(folderInbox);
+            Marshal.ReleaseComObject(app);
+
+            outlookNameSpace = null;
+            folderInbox = null;
+            app = null;
+
+            emailList.Clear();
+
+            emailList = null;
+            om1 = null;
+            om = null;
+
+            return r;
         }
     }
 }
