@@ -1218,20 +1218,20 @@ namespace QuadaLia
                 Microsoft.Office.Interop.Outlook.MailItem oitem = null;
                 Microsoft.Office.Interop.Outlook.Selection sels = mailapp.ActiveExplorer().Selection;
 
-                foreach (Object index2 in sels)
+                foreach (Object selectedItem in sels)
                 {
                     try
                     {
-                        if (!(index2 is Microsoft.Office.Interop.Outlook.MailItem))
+                        if (!(selectedItem is Microsoft.Office.Interop.Outlook.MailItem))
                         {
-                            Marshal.ReleaseComObject(index2);
+                            Marshal.ReleaseComObject(selectedItem);
                             continue;
                         }
-                        oitem = index2 as Microsoft.Office.Interop.Outlook.MailItem;
+                        oitem = selectedItem as Microsoft.Office.Interop.Outlook.MailItem;
                         
                         oitem.Move(destFolder);
                         Marshal.ReleaseComObject(oitem);
-                        Marshal.ReleaseComObject(index2);
+                        Marshal.ReleaseComObject(selectedItem);
                         oitem = null;
                         moved++;
                     }
@@ -2039,16 +2039,16 @@ namespace QuadaLia
             {
                 return;
             }
-            int rtn = 10;
+            int snapDistance = 10;
             Rectangle s = System.Windows.Forms.SystemInformation.VirtualScreen;
-            if (this.Left - s.Left < rtn)
+            if (this.Left - s.Left < snapDistance)
             {
                 this.Left = s.Left;
                 attached = 1;
                 this.ControlBox = false;
                 return;
             }
-            if ((s.Right - (this.Left + this.Width)) < rtn)
+            if ((s.Right - (this.Left + this.Width)) < snapDistance)
             {
                 this.Left = s.Right - this.Width;
                 attached = 2;
@@ -2078,9 +2078,9 @@ namespace QuadaLia
             {
                 return false;
             }       
-            int rtn = 10;
+            int snapDistance = 10;
             Rectangle s = System.Windows.Forms.SystemInformation.VirtualScreen;
-            if (rect.Left - s.Left < rtn)
+            if (rect.Left - s.Left < snapDistance)
             {
                 rect.Right = rect.Right - rect.Left + s.Left;
                 rect.Left = s.Left;
@@ -2091,7 +2091,7 @@ namespace QuadaLia
                 attached = 1;
                 return true;
             }
-            if ((s.Right - rect.Right) < rtn)
+            if ((s.Right - rect.Right) < snapDistance)
             {
                 rect.Left = s.Right - (rect.Right - rect.Left);
                 rect.Right = s.Right;
