@@ -2338,19 +2338,19 @@ namespace QuadaLia
 
             Microsoft.Office.Interop.Outlook.Application newoa = new Microsoft.Office.Interop.Outlook.ApplicationClass();
             Microsoft.Office.Interop.Outlook.NameSpace nsSpace = newoa.GetNamespace("MAPI");
-            Microsoft.Office.Interop.Outlook.MAPIFolder inboxFolder = nsSpace.GetFolderFromID(item.entryid, item.storeid);
+            Microsoft.Office.Interop.Outlook.MAPIFolder folder = nsSpace.GetFolderFromID(item.entryid, item.storeid);
             
             dcform = new DuplicateCheck();
-            dcform.Folder = inboxFolder;
+            dcform.Folder = folder;
             if (this.TopMost)
             {
                 dcform.TopMost = true;
             }
             dcform.ShowDialog();
-            Marshal.ReleaseComObject(inboxFolder);
+            Marshal.ReleaseComObject(folder);
             Marshal.ReleaseComObject(nsSpace);
             Marshal.ReleaseComObject(newoa);
-            inboxFolder = null;
+            folder = null;
             nsSpace = null;
             newoa = null;
             GC.Collect();
@@ -2405,19 +2405,19 @@ namespace QuadaLia
 
             Microsoft.Office.Interop.Outlook.Application newoa = new Microsoft.Office.Interop.Outlook.ApplicationClass();
             Microsoft.Office.Interop.Outlook.NameSpace nsSpace = newoa.GetNamespace("MAPI");
-            Microsoft.Office.Interop.Outlook.MAPIFolder inboxFolder = nsSpace.GetFolderFromID(item.entryid, item.storeid);
+            Microsoft.Office.Interop.Outlook.MAPIFolder folder = nsSpace.GetFolderFromID(item.entryid, item.storeid);
 
             dcform = new DuplicateCheck();
-            dcform.Folder = inboxFolder;
+            dcform.Folder = folder;
             if (this.TopMost)
             {
                 dcform.TopMost = true;
             }
             dcform.ShowDialog();
-            Marshal.ReleaseComObject(inboxFolder);
+            Marshal.ReleaseComObject(folder);
             Marshal.ReleaseComObject(nsSpace);
             Marshal.ReleaseComObject(newoa);
-            inboxFolder = null;
+            folder = null;
             nsSpace = null;
             newoa = null;
             GC.Collect();

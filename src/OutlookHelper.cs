@@ -125,7 +125,7 @@ namespace QuadaLia
             OutlookApp app = new OutlookApp();
             NameSpace outlookNameSpace = app.GetNamespace("MAPI");
 
-            MAPIFolder folderInbox = outlookNameSpace.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems);
+            MAPIFolder folderDeletedItems = outlookNameSpace.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems);
             MailItem tmailitem = null;
 
             OutlookEmail om = null;
@@ -158,7 +158,7 @@ namespace QuadaLia
                                 // The copy is looked up by entry id within the store of the
                                 // scanned folder.
                                 tmailitem = (MailItem)outlookNameSpace.GetItemFromID(om.entryid, tfolder.StoreID);
-                                tmailitem.Move(folderInbox);
+                                tmailitem.Move(folderDeletedItems);
 
                                 emailList.RemoveAt(i);
 
@@ -185,11 +185,11 @@ namespace QuadaLia
             if (updateStatus != null) updateStatus.Invoke(100);
 
             Marshal.ReleaseComObject(outlookNameSpace);
-            Marshal.ReleaseComObject(folderInbox);
+            Marshal.ReleaseComObject(folderDeletedItems);
             Marshal.ReleaseComObject(app);
 
             outlookNameSpace = null;
-            folderInbox = null;
+            folderDeletedItems = null;
             app = null;
 
             emailList.Clear();
